@@ -130,7 +130,7 @@ namespace ExportLANLETRABrivaRex
                 // The date comes from the form, so search always receives a value.
                 dtConf = frmArr.DataConferma;
             }
-            frmRicerca frmR = new frmRicerca(imp, frm.login, dtConf.Value);
+            frmRicercaNonArruolati frmR = new frmRicercaNonArruolati(imp, frm.login, dtConf.Value);
             frmR.ShowDialog();
         }
     }
