@@ -135,7 +135,7 @@ namespace ExportLANLETRABrivaRex
                 if (isAdmin)
                     login = dbInterface.GetLogin(userName, ScodificaPass(password), null);
                 else
-                    login = dbInterface.GetLogin(userName, ScodificaPass(password), idCentro);
+                    login = dbInterface.GetLogin(userName, null);
 
                 if (login == null)
                 {

@@ -22,6 +22,10 @@ namespace ExportLANLETRABrivaRex
         private Button btnStampa;
         private Panel panel2;
         private ProgressBar progressBar1;
+        private MenuStrip menuStrip1;
+        private ToolStripMenuItem tsmiEsportaDati;
+        private ToolStripMenuItem tsmiArruola;
+        private ToolStripMenuItem tsmiChiudi;
 
         ///<summary>
         /// Clean up any resources being used.
@@ -59,6 +63,11 @@ namespace ExportLANLETRABrivaRex
             this.DDN = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.CodFiscale = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.LuogoNascita = new System.Windows.Forms.DataGridViewTextBoxColumn();
+            this.menuStrip1 = new System.Windows.Forms.MenuStrip();
+            this.tsmiEsportaDati = new System.Windows.Forms.ToolStripMenuItem();
+            this.tsmiArruola = new System.Windows.Forms.ToolStripMenuItem();
+            this.tsmiChiudi = new System.Windows.Forms.ToolStripMenuItem();
+            this.menuStrip1.SuspendLayout();
             this.groupBox2.SuspendLayout();
             this.panel2.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.dataGridView1)).BeginInit();
@@ -203,12 +212,43 @@ namespace ExportLANLETRABrivaRex
             this.LuogoNascita.Name = "LuogoNascita";
             this.LuogoNascita.ReadOnly = true;
             // 
+            // menuStrip1
+            // 
+            this.menuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.tsmiEsportaDati,
+            this.tsmiArruola,
+            this.tsmiChiudi});
+            this.menuStrip1.Location = new System.Drawing.Point(0, 0);
+            this.menuStrip1.Name = "menuStrip1";
+            this.menuStrip1.Size = new System.Drawing.Size(884, 24);
+            this.menuStrip1.TabIndex = 3;
+            // 
+            // tsmiEsportaDati
+            // 
+            this.tsmiEsportaDati.Name = "tsmiEsportaDati";
+            this.tsmiEsportaDati.Text = "Esporta dati";
+            this.tsmiEsportaDati.Click += new System.EventHandler(this.tsmiEsportaDati_Click);
+            // 
+            // tsmiArruola
+            // 
+            this.tsmiArruola.Name = "tsmiArruola";
+            this.tsmiArruola.Text = "Arruola";
+            this.tsmiArruola.Click += new System.EventHandler(this.tsmiArruola_Click);
+            // 
+            // tsmiChiudi
+            // 
+            this.tsmiChiudi.Name = "tsmiChiudi";
+            this.tsmiChiudi.Text = "Chiudi";
+            this.tsmiChiudi.Click += new System.EventHandler(this.tsmiChiudi_Click);
+            // 
             // frmRicercaNonArruolati
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(884, 562);
             this.Controls.Add(this.groupBox2);
+            this.Controls.Add(this.menuStrip1);
+            this.MainMenuStrip = this.menuStrip1;
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Name = "frmRicercaNonArruolati";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
@@ -217,7 +257,9 @@ namespace ExportLANLETRABrivaRex
             this.groupBox2.ResumeLayout(false);
             this.panel2.ResumeLayout(false);
             ((System.ComponentModel.ISupportInitialize)(this.dataGridView1)).EndInit();
+            this.menuStrip1.ResumeLayout(false);
             this.ResumeLayout(false);
+            this.PerformLayout();
 
         }
         #endregion
