@@ -19,7 +19,7 @@ namespace ExportLANLETRABrivaRex
         /// "OK" once the enrolment has run; DataConferma is then the centre's confirmation date.
         /// </summary>
         internal string ret;
-        internal DateTime DataConferma;
+        internal DateTime DataConferma { get; private set; }
 
         internal frmArruolamento(Impostazioni _impostazioni, Login _login, bool _primoArruolamento)
         {
