@@ -21,26 +21,20 @@ namespace ExportLANLETRABrivaRex.Tests
         internal const string Password = "secret";
 
         /// <summary>
-        /// Writes ETCS.ini and Dbserver.dat in a new temporary folder, points WINDIR at it and
-        /// returns the folder. Dbserver.dat, as Impostazioni reads it: line 2 the type, line 3 the
-        /// SQL security (empty here), line 4 the coded password, line 5 the coded user.
+        /// The program's settings for the database dbName, read as Program.Main reads them from
+        /// ETCS.ini and Dbserver.dat, written in a new temporary folder that WINDIR points at.
+        /// Dbserver.dat, as Impostazioni reads it: line 2 the type (0 SQL Server), line 3 the SQL
+        /// security (empty here), line 4 the coded password, line 5 the coded user.
         /// </summary>
-        internal static string WriteSettings(string dbName, string tipoDb = "0")
+        internal static Impostazioni Settings(string dbName)
         {
             string dir = Path.Combine(Path.GetTempPath(), "etcs-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             File.WriteAllText(Path.Combine(dir, "ETCS.ini"),
                 "[General]\nProgramPath=" + dir + "\nDbServer=" + Server + "\nDbNome=" + dbName + "\nSQLSecurity=1\n");
             File.WriteAllText(Path.Combine(dir, "Dbserver.dat"),
-                "\n" + tipoDb + "\n\n" + Generale.CodificaPassword(Password) + "\n" + Generale.CodificaPassword(User) + "\n");
+                "\n0\n\n" + Generale.CodificaPassword(Password) + "\n" + Generale.CodificaPassword(User) + "\n");
             Environment.SetEnvironmentVariable("WINDIR", dir);
-            return dir;
-        }
-
-        /// <summary>The program's settings for the database dbName, read as Program.Main reads them.</summary>
-        internal static Impostazioni Settings(string dbName)
-        {
-            WriteSettings(dbName);
             return new Impostazioni();
         }
     }
