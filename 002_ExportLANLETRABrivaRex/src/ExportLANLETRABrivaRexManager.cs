@@ -135,7 +135,7 @@ namespace ExportLANLETRABrivaRex
                 if (isAdmin)
                     login = dbInterface.GetLogin(userName, ScodificaPass(password), null);
                 else
-                    login = dbInterface.GetLogin(userName, null);
+                    login = dbInterface.GetLogin(userName, ScodificaPass(password), idCentro);
 
                 if (login == null)
                 {

@@ -35,7 +35,7 @@ namespace ExportLANLETRABrivaRex.Tests
             frm.Controls["txtUtente"].Text = "mrossi";
             frm.Controls["txtPassword"].Text = "sbagliata";
             var messages = Dialogs.Answer(DialogResult.OK, () => ((Button)frm.Controls["btnOK"]).PerformClick());
-            Assert.Equal(new[] { "Login fallito (2)" }, messages);
+            Assert.Equal(new[] { "Login fallito (1)" }, messages);
             Assert.NotEqual("OK", frm.ret);
             Assert.True(frm.Visible);
 
@@ -57,14 +57,31 @@ namespace ExportLANLETRABrivaRex.Tests
             Assert.Equal("Specificare l'utente", Assert.Throws<Exception>(() => m.CheckLogin("", "x", 1)).Message);
             Assert.Equal("Specificare la password", Assert.Throws<Exception>(() => m.CheckLogin("mrossi", "", 1)).Message);
             Assert.Equal("Login fallito (1)", m.CheckLogin("nessuno", "nord1", 1).EsitoLogin);
-            Assert.Equal("Login fallito (2)", m.CheckLogin("mrossi", "sud2", 1).EsitoLogin);
-            Assert.Equal("Login fallito (3)", m.CheckLogin("mrossi", "nord1", 2).EsitoLogin);
+            Assert.Equal("Login fallito (1)", m.CheckLogin("mrossi", "sud2", 1).EsitoLogin);
+            Assert.Equal("Login fallito (1)", m.CheckLogin("mrossi", "nord1", 2).EsitoLogin);
             Assert.Equal("Utente disabilitato", m.CheckLogin("spento", "nord1", 1).EsitoLogin);
             Assert.Equal("Password scaduta", m.CheckLogin("vecchio", "nord1", 1).EsitoLogin);
             Login admin = m.CheckLogin("Admin", "admin", 1);
             Assert.Equal("OK", admin.EsitoLogin);
             Assert.Equal(4, admin.IdLogin);
             Assert.Equal("", admin.Password);
+        }
+
+        [Fact]
+        public void AUserNameHeldInTwoCentresLogsInOnlyToEachOwnCentre()
+        {
+            Impostazioni imp = Database();
+            TestDb.Exec(imp, "INSERT INTO Login (IdLogin, Login, Password, Disabilitato, DataPassword, IdCentro, Amministratore) VALUES (5, 'mrossi', @p0, 0, @p1, 2, 0)",
+                Generale.CodificaPassword("sud2"), DateTime.Today.AddMonths(-1));
+            var m = new ExportLANLETRABrivaRexManager(imp);
+            m.OpenConnection();
+            Assert.Equal(1, m.CheckLogin("mrossi", "nord1", 1).IdLogin);
+            Login sud = m.CheckLogin("mrossi", "sud2", 2);
+            Assert.Equal("OK", sud.EsitoLogin);
+            Assert.Equal(5, sud.IdLogin);
+            Assert.Equal(2, sud.IdCentro);
+            Assert.Equal("Login fallito (1)", m.CheckLogin("mrossi", "sud2", 1).EsitoLogin);
+            Assert.Equal("Login fallito (1)", m.CheckLogin("mrossi", "nord1", 2).EsitoLogin);
         }
 
         [Fact]
