@@ -12,7 +12,7 @@ namespace ExportLANLETRABrivaRex.Tests
         static readonly DateTime DueAnniFa = DateTime.Today.AddYears(-2);
 
         /// <summary>Centre 1 with its user (IdLogin 1) after the start-up update.</summary>
-        static Impostazioni Database()
+        internal static Impostazioni Database()
         {
             Impostazioni imp = TestDb.Create();
             TestDb.StartUp(imp).CloseConnection();
@@ -24,7 +24,7 @@ namespace ExportLANLETRABrivaRex.Tests
         /// A patient of centre 1 aged eta; each value given is recorded last month unless its date is
         /// given too; a null leaves it out. With the defaults the patient passes every check.
         /// </summary>
-        static void Paziente(Impostazioni imp, int idAna, int eta = 60, int? tipoDiabete = 2,
+        internal static void Paziente(Impostazioni imp, int idAna, int eta = 60, int? tipoDiabete = 2,
             int hba1cId = -231, double? hba1c = 8.0, double? bmi = 30, double? sistolica = 150,
             double? egfr = 90, bool codifica = false, bool farmaci = true, DateTime? data = null)
         {
@@ -42,7 +42,7 @@ namespace ExportLANLETRABrivaRex.Tests
                 TestDb.Exec(imp, "INSERT INTO FarmaciDatiDescr (IdAna, Data) VALUES (@p0, @p1)", idAna, MeseScorso);
         }
 
-        static void Valore(Impostazioni imp, int idAna, int idValore, double? valore, DateTime? data)
+        internal static void Valore(Impostazioni imp, int idAna, int idValore, double? valore, DateTime? data)
         {
             if (valore.HasValue)
                 TestDb.Exec(imp, "INSERT INTO ValoriNumDati (IdAna, IdValore, Data, Valore) VALUES (@p0, @p1, @p2, @p3)", idAna, idValore, data ?? MeseScorso, valore);
@@ -57,7 +57,7 @@ namespace ExportLANLETRABrivaRex.Tests
             return frm;
         }
 
-        static Login Utente() => new Login { IdLogin = 1, IdCentro = 1, NomeCentro = "Centro Nord" };
+        internal static Login Utente() => new Login { IdLogin = 1, IdCentro = 1, NomeCentro = "Centro Nord" };
 
         static int Conta(Impostazioni imp, string sql, params object[] args) => Convert.ToInt32(TestDb.Scalar(imp, sql, args));
 
