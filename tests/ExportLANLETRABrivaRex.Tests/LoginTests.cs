@@ -9,6 +9,8 @@ namespace ExportLANLETRABrivaRex.Tests
     /// <summary>The login form and the CheckLogin rules it rests on, over the SQL Server stand-in.</summary>
     public class LoginTests
     {
+        const string InsertLogin = "INSERT INTO Login (IdLogin, Login, Password, Disabilitato, DataPassword, IdCentro, Amministratore) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)";
+
         /// <summary>Two centres and the database users; passwords coded as the program codes them.</summary>
         static Impostazioni Database()
         {
@@ -16,11 +18,10 @@ namespace ExportLANLETRABrivaRex.Tests
             TestDb.StartUp(imp).CloseConnection();
             TestDb.Exec(imp, "INSERT INTO Centri (IdCentro, Descrizione, CodiceRadar) VALUES (1, 'Centro Nord', 'R1'), (2, 'Centro Sud', NULL)");
             DateTime recente = DateTime.Today.AddMonths(-1);
-            string sql = "INSERT INTO Login (IdLogin, Login, Password, Disabilitato, DataPassword, IdCentro, Amministratore) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)";
-            TestDb.Exec(imp, sql, 1, "mrossi", Generale.CodificaPassword("nord1"), 0, recente, 1, 0);
-            TestDb.Exec(imp, sql, 2, "spento", Generale.CodificaPassword("nord1"), -1, recente, 1, 0);
-            TestDb.Exec(imp, sql, 3, "vecchio", Generale.CodificaPassword("nord1"), 0, DateTime.Today.AddMonths(-3), 1, 0);
-            TestDb.Exec(imp, sql, 4, "admin", Generale.CodificaPassword("admin"), 0, recente, 2, -1);
+            TestDb.Exec(imp, InsertLogin, 1, "mrossi", Generale.CodificaPassword("nord1"), 0, recente, 1, 0);
+            TestDb.Exec(imp, InsertLogin, 2, "spento", Generale.CodificaPassword("nord1"), -1, recente, 1, 0);
+            TestDb.Exec(imp, InsertLogin, 3, "vecchio", Generale.CodificaPassword("nord1"), 0, DateTime.Today.AddMonths(-3), 1, 0);
+            TestDb.Exec(imp, InsertLogin, 4, "admin", Generale.CodificaPassword("admin"), 0, recente, 2, -1);
             return imp;
         }
 
@@ -71,8 +72,7 @@ namespace ExportLANLETRABrivaRex.Tests
         public void AUserNameHeldInTwoCentresLogsInOnlyToEachOwnCentre()
         {
             Impostazioni imp = Database();
-            TestDb.Exec(imp, "INSERT INTO Login (IdLogin, Login, Password, Disabilitato, DataPassword, IdCentro, Amministratore) VALUES (5, 'mrossi', @p0, 0, @p1, 2, 0)",
-                Generale.CodificaPassword("sud2"), DateTime.Today.AddMonths(-1));
+            TestDb.Exec(imp, InsertLogin, 5, "mrossi", Generale.CodificaPassword("sud2"), 0, DateTime.Today.AddMonths(-1), 2, 0);
             var m = new ExportLANLETRABrivaRexManager(imp);
             m.OpenConnection();
             Assert.Equal(1, m.CheckLogin("mrossi", "nord1", 1).IdLogin);
