@@ -137,7 +137,7 @@ namespace CymeDor
             if (string.IsNullOrEmpty(arrPar[LOGIN]))
                 return string.Format("KO|-2|Login non specificato");
             Login = arrPar[LOGIN];
-            if (string.IsNullOrEmpty(arrPar[PASSWORD]))
+            if (arrPar.Length <= PASSWORD || string.IsNullOrEmpty(arrPar[PASSWORD]))
                 return string.Format("KO|-3|Password non specificata");
             Password = arrPar[PASSWORD];
 
@@ -223,7 +223,7 @@ namespace CymeDor
             if (string.IsNullOrEmpty(arrPar[LOGIN]))
                 return string.Format("KO|-2|Login non specificato");
             Login = arrPar[LOGIN];
-            if (string.IsNullOrEmpty(arrPar[PASSWORD]))
+            if (arrPar.Length <= PASSWORD || string.IsNullOrEmpty(arrPar[PASSWORD]))
                 return string.Format("KO|-3|Password non specificata");
             Password = arrPar[PASSWORD];
 
@@ -311,7 +311,7 @@ namespace CymeDor
             if (string.IsNullOrEmpty(arrPar[LOGIN]))
                 return string.Format("KO|-2|Login non specificato");
             Login = arrPar[LOGIN];
-            if (string.IsNullOrEmpty(arrPar[PASSWORD]))
+            if (arrPar.Length <= PASSWORD || string.IsNullOrEmpty(arrPar[PASSWORD]))
                 return string.Format("KO|-3|Password non specificata");
             Password = arrPar[PASSWORD];
 
@@ -558,6 +558,8 @@ namespace CymeDor
             string subPath = null;
             if (!string.IsNullOrEmpty(Container))
                 subPath = string.Format("/{0}", Container);
+            // azzero i dati di profilo di una login precedente fatta con la stessa istanza
+            ldap_nome = ldap_cognome = ldap_fullname = ldap_codicefiscale = ldap_email = ldap_profile = "";
 
             try
             {
@@ -577,7 +579,7 @@ namespace CymeDor
 
                     // read LDAP properties/attributes
                     DirectorySearcher ds = new DirectorySearcher(directoryEntry);
-                    ds.Filter = "(" + Constants.LDAP_ATTR_CN + "=" + EscapeLdapFilterValue(directoryEntry.Username) + ")";
+                    ds.Filter = "(" + Constants.LDAP_ATTR_USERNAME + "=" + EscapeLdapFilterValue(directoryEntry.Username) + ")";
                     string[] propOut = new string[]
                     {
                         Constants.LDAP_ATTR_CN, Constants.LDAP_ATTR_USERNAME,
@@ -874,11 +876,10 @@ namespace CymeDor
                 using (var user = UserPrincipal.FindByIdentity(contextClient, Login))
                 {
                     // metto in cache il gruppo in modo da usarlo successivamente
-                    var group = GroupPrincipal.FindByIdentity(contextClient, Gruppo);
-                    if (group != null)
+                    using (var group = GroupPrincipal.FindByIdentity(contextClient, Gruppo))
                     {
-                        var userClient = UserPrincipal.FindByIdentity(contextClient, Login);
-                        return userClient.IsMemberOf(group);
+                        if (group != null)
+                            return user.IsMemberOf(group);
                     }
                 }
             }

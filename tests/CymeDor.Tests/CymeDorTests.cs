@@ -14,6 +14,9 @@ namespace CymeDor.Tests
             Assert.StartsWith("KO|-1|", new CymeDor().LoginLDAP(""));
             Assert.StartsWith("KO|-2|", new CymeDor().LoginLDAP("~secret~" + Ad));
             Assert.StartsWith("KO|-3|", new CymeDor().LoginLDAP("mrossi~~" + Ad));
+            Assert.StartsWith("KO|-3|", new CymeDor().LoginLDAP("mrossi"));
+            Assert.StartsWith("KO|-3|", new CymeDor().LoginLDAPPlus("mrossi"));
+            Assert.StartsWith("KO|-3|", new CymeDor().LoginOpenLDAP("mrossi"));
             Assert.StartsWith("KO|-4|", new CymeDor().LoginLDAP("mrossi~secret~"));
             Assert.StartsWith("KO|-5|", new CymeDor().LoginLDAP("mrossi~secret~|127.0.0.1:389|example|dc=example,dc=org"));
         }
@@ -42,6 +45,16 @@ namespace CymeDor.Tests
         {
             Assert.Equal("OK|NOME^Mario|COGNOME^Rossi|FULLNAME^Mario Rossi|CF^RSSMRA80A01H501U|EMAIL^mario.rossi@example.org|PROFILO^cn=medico^|",
                 new CymeDor().LoginLDAPPlus("mrossi~secret~" + Ad));
+        }
+
+        [Fact]
+        public void LoginLDAPPlus_ReadsTheProfileOfEachLoginByAccountName()
+        {
+            var cymeDor = new CymeDor();
+            Assert.StartsWith("OK|", cymeDor.LoginLDAPPlus("mrossi~secret~" + Ad));
+            Assert.StartsWith("KO|-21|", cymeDor.LoginLDAPPlus("lbianchi~secret~" + Ad));
+            Assert.Equal("OK|NOME^Anna|COGNOME^Neri|FULLNAME^Anna Neri|CF^|EMAIL^|PROFILO^cn=infermiere^|",
+                cymeDor.LoginLDAPPlus("aneri~secret~" + Ad));
         }
 
         [Fact]
