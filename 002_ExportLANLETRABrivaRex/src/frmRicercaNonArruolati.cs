@@ -139,9 +139,9 @@ namespace ExportLANLETRABrivaRex
 
         private void btnStampa_Click(object sender, EventArgs e)
         {
-            // Passes the current list as is; before any search this is null, and after a cancelled
-            // scan it is empty.
-            frmPrint f = new frmPrint(listaPazientiArruolabili);
+            // Before any search the list is null: the preview then shows no patients, as after a
+            // cancelled scan, whose list is empty.
+            frmPrint f = new frmPrint(listaPazientiArruolabili ?? new List<Paziente>());
             f.Show();
         }
 

@@ -89,6 +89,8 @@ namespace ExportLANLETRABrivaRex.Tests
         {
             Impostazioni imp = Database();
             // slapd (stubs/ldap) with tests/ldap/entries.ldif: mrossi's directory password is "secret".
+            // The centre's own row wins over the shared centre-0 row, stored first, that turns the directory off.
+            TestDb.Exec(imp, "INSERT INTO ImpostazioniModuli (IdFunzione, IdCentro, IdScelta, ValoreSTR) VALUES (78, 0, 0, NULL)");
             TestDb.Exec(imp, "INSERT INTO ImpostazioniModuli (IdFunzione, IdCentro, IdScelta, ValoreSTR) VALUES (78, 1, -1, '127.0.0.1:389||example|dc=example,dc=org')");
             var m = new ExportLANLETRABrivaRexManager(imp);
             m.OpenConnection();

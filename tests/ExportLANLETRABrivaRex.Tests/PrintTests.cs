@@ -30,5 +30,21 @@ namespace ExportLANLETRABrivaRex.Tests
                 Assert.Equal(new[] { "Rossi|Mario|M|" + new DateTime(1960, 5, 3) + "|Pavia|3331234567", "Bianchi|Anna|F||Lodi|" }, shown);
             }
         }
+
+        /// <summary>Stampa in the search form before any search shows an empty preview.</summary>
+        [Fact]
+        public void StampaBeforeAnySearchShowsNoPatients()
+        {
+            using (var form = new frmRicercaNonArruolati(TestEnv.Settings("etweb"), ArruolamentoTests.Utente(), DateTime.Today))
+            {
+                form.Show();
+                ((Button)form.Controls.Find("btnStampa", true).Single()).PerformClick();
+                using (var print = Application.OpenForms.OfType<frmPrint>().Single())
+                {
+                    Application.DoEvents();
+                    Assert.Empty(print.Controls.OfType<CrystalReportViewer>().Single().Controls.OfType<DataGridView>().Single().Rows);
+                }
+            }
+        }
     }
 }

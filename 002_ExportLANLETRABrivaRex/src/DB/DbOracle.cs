@@ -286,12 +286,12 @@ namespace ExportLANLETRABrivaRex.DB
 
                     command.Parameters.Add(":IdCentro", OracleType.Int32).Value = idCentro.Value;
                 }
+                command.CommandText += " ORDER BY IdCentro DESC";
 
                 using (OracleDataReader reader = command.ExecuteReader())
                 {
-                    // Only the first row is read, and no ORDER BY is given, so when both function
-                    // ids or both the centre row and the centre-0 row exist, which one is used
-                    // depends on the database.
+                    // Only the first row is read: the centre's own row comes before the centre-0
+                    // row; when both function ids exist, which one is used depends on the database.
                     if (reader.Read())
                     {
                         // The string is returned only when IdScelta is -1; any other value, or a
@@ -693,14 +693,13 @@ namespace ExportLANLETRABrivaRex.DB
                 command.CommandText = "SELECT 1 ";
                 command.CommandText += "FROM FarmaciDatiDescr ";
                 command.CommandText += "WHERE (FarmaciDatiDescr.IdAna = :IdAna) AND (FarmaciDatiDescr.Data >= :DataDa) ";
-                command.CommandText += " AND (FarmaciDatiDescr.Data <= :DataA)";
+                command.CommandText += " AND (FarmaciDatiDescr.Data < :DataA)";
 
                 command.Parameters.Add(":IdAna", OracleType.Int32).Value = idAna;
-                // Both bounds are truncated to midnight, so rows on dataA with a time after 00:00
-                // fall outside; for example dataA 10 March 15:00 becomes 10 March 00:00 and a row
-                // at 10 March 09:00 is excluded.
+                // Whole days: from dataDa at 00:00 up to the midnight that ends dataA's day, so a row
+                // at 10 March 09:00 counts for dataA 10 March.
                 command.Parameters.Add(":DataDa", OracleType.DateTime).Value = dataDa.Date;
-                command.Parameters.Add(":DataA", OracleType.DateTime).Value = dataA.Date;
+                command.Parameters.Add(":DataA", OracleType.DateTime).Value = dataA.Date.AddDays(1);
 
                 bool result = (command.ExecuteScalar() != null);
 

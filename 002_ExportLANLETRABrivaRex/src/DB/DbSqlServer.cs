@@ -259,8 +259,8 @@ namespace ExportLANLETRABrivaRex.DB {
             using (SqlCommand cmd = new SqlCommand()) {
                 cmd.CommandType = CommandType.Text;
                 cmd.Connection = conn;
-                // Two function ids are accepted. The result depends on whichever row SQL Server
-                // returns first, because there is no ORDER BY.
+                // Two function ids are accepted. Between them, the result depends on whichever row
+                // SQL Server returns first; the ORDER BY below only puts the centre's own rows first.
                 cmd.CommandText = "SELECT IdScelta, ValoreSTR FROM ImpostazioniModuli WHERE (IdFunzione = 78 OR IdFunzione = 161) ";
                 if (idCentro.HasValue) { 
                     // A row with IdCentro = 0 applies to every centre, so it stays eligible next
@@ -269,10 +269,11 @@ namespace ExportLANLETRABrivaRex.DB {
                     cmd.CommandText += " AND (IdCentro = @IdCentro OR IdCentro = 0) ";
                     cmd.Parameters.Add("@IdCentro", SqlDbType.Int).Value = idCentro.Value;
                 }
+                cmd.CommandText += " ORDER BY IdCentro DESC";
                 using (SqlDataReader reader = cmd.ExecuteReader()) {
-                    // Only the first row is considered. LDAP counts as enabled only when IdScelta
-                    // is -1 and ValoreSTR is not NULL; in every other case the method returns
-                    // null.
+                    // Only the first row is considered, the centre's own before the centre-0 row.
+                    // LDAP counts as enabled only when IdScelta is -1 and ValoreSTR is not NULL; in
+                    // every other case the method returns null.
                     if (reader.Read()) {
                         Int16 idScelta = Convert.ToInt16(reader["IdScelta"]);
                         if (idScelta == -1) {
@@ -654,15 +655,14 @@ namespace ExportLANLETRABrivaRex.DB {
             using (SqlCommand cmd = new SqlCommand()) {
                 cmd.CommandType = CommandType.Text;
                 cmd.Connection = conn;
-                // Both bounds are inclusive. Because both are cut to midnight, a row timed later
-                // on dataA's day falls outside the range. For example, with dataA = 10 March 14:00
-                // the bound becomes 10 March 00:00.
-                cmd.CommandText = "SELECT 1 FROM FarmaciDatiDescr WHERE (FarmaciDatiDescr.IdAna = @IdAna) AND (FarmaciDatiDescr.Data >= @DataDa)  AND (FarmaciDatiDescr.Data <= @DataA)";
+                // Whole days: from dataDa at 00:00 up to the midnight that ends dataA's day, so a
+                // row at 10 March 09:00 counts for dataA = 10 March 14:00.
+                cmd.CommandText = "SELECT 1 FROM FarmaciDatiDescr WHERE (FarmaciDatiDescr.IdAna = @IdAna) AND (FarmaciDatiDescr.Data >= @DataDa)  AND (FarmaciDatiDescr.Data < @DataA)";
                 cmd.Parameters.Add("@IdAna", SqlDbType.Int).Value = idAna;
                 // smalldatetime accepts only dates from 1900 to 2079. Values outside that range
                 // fail when the command runs.
                 cmd.Parameters.Add("@DataDa", SqlDbType.SmallDateTime).Value = dataDa.Date;
-                cmd.Parameters.Add("@DataA", SqlDbType.SmallDateTime).Value = dataA.Date;
+                cmd.Parameters.Add("@DataA", SqlDbType.SmallDateTime).Value = dataA.Date.AddDays(1);
                 return (cmd.ExecuteScalar() != null);
             }
         }
