@@ -137,9 +137,15 @@ namespace ExportLANLETRABrivaRex
                     encStream.Write(buffer, 0, bytesRead);            // Decriptalo e scrivi sul file in chiaro
                     totalBytesRead += bytesRead;
                 } while (totalBytesRead < fileSourceStream.Length);    // Se non ho letto tutto il file ripeti il ciclo
-                encStream.Close();
-                fileSourceStream.Close();
-                fileDestinationStream.Close();
+                try
+                {
+                    encStream.Close();  // con chiave errata o file corrotto il controllo del padding fallisce qui
+                }
+                finally
+                {
+                    fileSourceStream.Close();
+                    fileDestinationStream.Close();
+                }
             }
 	}
 }

@@ -354,6 +354,10 @@ namespace ExportLANLETRABrivaRex
             {
                 System.Windows.Forms.MessageBox.Show(ex.ToString(), "Errore doCallExportLANLETRA", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
             }
+            finally
+            {
+                if (p != null) p.Dispose();
+            }
 
             if (esito)
                 System.Windows.Forms.MessageBox.Show("Procedura terminata.", "Attenzione", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);

@@ -99,6 +99,10 @@ namespace ExportLANLETRABrivaRex
             {
                 MessageBox.Show(ex.ToString(), "Errore CallExportLANLETRA", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }            
+            finally
+            {
+                if (p != null) p.Dispose();
+            }
         }
 
    

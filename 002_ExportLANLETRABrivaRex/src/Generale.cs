@@ -117,6 +117,7 @@ namespace ExportLANLETRABrivaRex
                 else
                 {
                     num2 = Generale.GetUserProfileDirectory(num, text, ref num3);
+                    Generale.CloseHandle(num);
                     if (num2 == 0)
                     {
                         result = string.Empty;
@@ -145,6 +146,9 @@ namespace ExportLANLETRABrivaRex
 
         [DllImport("kernel32.dll", CharSet = CharSet.Auto)]
         private static extern int GetCurrentProcess();
+
+        [DllImport("kernel32.dll")]
+        private static extern int CloseHandle(int hObject);
 
         [DllImport("userenv.dll", CharSet = CharSet.Auto)]
         private static extern int GetUserProfileDirectory(int hToken, string lpProfileDir, ref int lpcchSize);
