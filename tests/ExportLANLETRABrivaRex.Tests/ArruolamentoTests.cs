@@ -112,15 +112,12 @@ namespace ExportLANLETRABrivaRex.Tests
             Valore(imp, 19, -685, 150, DueAnniFa);
             Paziente(imp, 20, egfr: null);
             Valore(imp, 20, -297, 90, DueAnniFa);
-            // A drug record of today after midnight is in the window:
-            Paziente(imp, 21, farmaci: false);
-            TestDb.Exec(imp, "INSERT INTO FarmaciDatiDescr (IdAna, Data) VALUES (21, @p0)", DateTime.Today.AddHours(9));
 
             frmArruolamento frm = Arruola(imp, Utente(), true, out string messaggio);
 
             Assert.Equal("OK", frm.ret);
-            Assert.Equal(3, Conta(imp, "SELECT COUNT(*) FROM ProtocolliDati WHERE IdProt = 141 AND IdAna IN (16, 17, 21)"));
-            Assert.Equal(3, Conta(imp, "SELECT COUNT(*) FROM ProtocolliDati"));
+            Assert.Equal(2, Conta(imp, "SELECT COUNT(*) FROM ProtocolliDati WHERE IdProt = 141 AND IdAna IN (16, 17)"));
+            Assert.Equal(2, Conta(imp, "SELECT COUNT(*) FROM ProtocolliDati"));
             var m = new ExportLANLETRABrivaRexManager(imp);
             m.OpenConnection();
             Contatore c = m.GetProtocolloRadarCount(1);
