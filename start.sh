@@ -10,8 +10,8 @@ if [ "${1:-}" = "--sample" ]; then
   export ETCS_DB=${ETCS_DB}_sample_$(date +%s) ETCS_SAMPLE=1
 fi
 bash stubs/TdsServer/start.sh
-dotnet build 002_ExportLANLETRABrivaRex/ExportLANLETRABrivaRex.csproj -nologo -v q
-program=$PWD/002_ExportLANLETRABrivaRex/bin/Debug/net48
+dotnet build ExportLANLETRABrivaRex/ExportLANLETRABrivaRex.csproj -nologo -v q
+program=$PWD/ExportLANLETRABrivaRex/bin/Debug/net48
 export WINDIR=${WINDIR:-$HOME/.etcs}
 mkdir -p "$WINDIR"
 # Dbserver.dat: line 2 the database type (0 SQL Server), line 3 the SQL security, line 4 the

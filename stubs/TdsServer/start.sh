@@ -12,7 +12,7 @@
 #   ETCS_SAMPLE  when 1 (with ETCS_DB, on a new database): load db/sample.sql as well
 set -e
 HERE=$(cd "$(dirname "$0")" && pwd)
-DB_SQL=$(cd "$HERE/../../002_ExportLANLETRABrivaRex/db" && pwd)
+DB_SQL=$(cd "$HERE/../../ExportLANLETRABrivaRex/db" && pwd)
 PG_DIR=${PG_DIR:-/var/tmp/etcs-pg}
 PG_PORT=${PG_PORT:-54329}
 TDS_PORT=${TDS_PORT:-14330}

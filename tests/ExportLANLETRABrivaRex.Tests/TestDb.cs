@@ -7,7 +7,7 @@ namespace ExportLANLETRABrivaRex.Tests
 {
     /// <summary>
     /// A fresh database per test, reached through the SQL Server stand-in (stubs/TdsServer, started
-    /// by its start.sh), with the tables of 002_ExportLANLETRABrivaRex/db/schema.sql.
+    /// by its start.sh), with the tables of ExportLANLETRABrivaRex/db/schema.sql.
     /// </summary>
     internal static class TestDb
     {
@@ -61,10 +61,10 @@ namespace ExportLANLETRABrivaRex.Tests
             string built = Path.GetDirectoryName(new Uri(typeof(TestDb).Assembly.CodeBase).LocalPath);
             for (var dir = new DirectoryInfo(built); dir != null; dir = dir.Parent)
             {
-                string path = Path.Combine(dir.FullName, "002_ExportLANLETRABrivaRex", "db", "schema.sql");
+                string path = Path.Combine(dir.FullName, "ExportLANLETRABrivaRex", "db", "schema.sql");
                 if (File.Exists(path)) return path;
             }
-            throw new FileNotFoundException("002_ExportLANLETRABrivaRex/db/schema.sql");
+            throw new FileNotFoundException("ExportLANLETRABrivaRex/db/schema.sql");
         }
     }
 }
