@@ -126,7 +126,6 @@ namespace CymeDor
         #region [Methods Base]
         public string LoginLDAP(string parametri)
         {
-            string outParameters = string.Empty;
             // esco con errore se stringa dei parametri è vuota
             if (string.IsNullOrEmpty(parametri))
                 return string.Format("KO|-1|Lista parametri non valida");
@@ -212,7 +211,6 @@ namespace CymeDor
         }
         public string LoginLDAPPlus(string parametri)
         {
-            string outParameters = string.Empty;
             // esco con errore se stringa dei parametri è vuota
             if (string.IsNullOrEmpty(parametri))
                 return string.Format("KO|-1|Lista parametri non valida");
@@ -255,13 +253,11 @@ namespace CymeDor
             }
             catch (InvalidCredentialException ice)
             {
-                int cerr = Constants.EXITCODE_ADCREDENTIALKO;
-                return string.Format("KO|{0}|{1}", cerr, ice.Message);
+                return string.Format("KO|{0}|{1}", Constants.EXITCODE_ADCREDENTIALKO, ice.Message);
             }
             catch (AuthenticationException ae)
             {
-                int cerr = Constants.EXITCODE_ADCREDENTIALKO;
-                return string.Format("KO|{0}|{1}", cerr, ae.Message);
+                return string.Format("KO|{0}|{1}", Constants.EXITCODE_ADCREDENTIALKO, ae.Message);
             }
             catch (Exception ex)
             {
@@ -300,7 +296,6 @@ namespace CymeDor
         }
         public string LoginOpenLDAP(string parametri)
         {
-            string outParameters = string.Empty;
             // esco con errore se stringa dei parametri è vuota
             if (string.IsNullOrEmpty(parametri))
                 return string.Format("KO|-1|Lista parametri non valida");
@@ -452,7 +447,7 @@ namespace CymeDor
             }
             catch (System.ComponentModel.Win32Exception ex)
             {
-                if (ex.NativeErrorCode == 0x52e)
+                if (ex.NativeErrorCode == (int)LDAPErrors.ERROR_LOGON_FAILURE)
                     return false;
                 if (ex.NativeErrorCode == 0x02)
                     return true;
@@ -509,10 +504,7 @@ namespace CymeDor
             else
             {
                 // Active Directory + PrincipalContext approach
-                string userName = Login;
-                string password = Password;
-
-                using (var contextClient = new PrincipalContext(ContextType.Domain, Server, Container, LDAPBindingOptions, userName, password))
+                using (var contextClient = new PrincipalContext(ContextType.Domain, Server, Container, LDAPBindingOptions, Login, Password))
                 {
                     var obj = System.DirectoryServices.AccountManagement.UserPrincipal.FindByIdentity(contextClient, Login);
 
@@ -537,7 +529,7 @@ namespace CymeDor
                         // Verifico se la password è scaduta
                         if (obj.LastPasswordSet != null)
                         {
-                            DateTime passData = (DateTime)obj.LastPasswordSet.Value.AddDays(LDAPMaxPwdAge);
+                            DateTime passData = obj.LastPasswordSet.Value.AddDays(LDAPMaxPwdAge);
                             if (passData.CompareTo(System.DateTime.Now) < 0)
                                 return Constants.EXITCODE_ADPASSEXPIRED;
                         }
@@ -867,10 +859,7 @@ namespace CymeDor
         /// <returns></returns>
         private bool CheckIsLoginMemberOf()
         {
-            string userName = Login;
-            string password = Password;
-
-            using (var contextClient = new PrincipalContext(ContextType.Domain, Server, Container, LDAPBindingOptions, userName, password))
+            using (var contextClient = new PrincipalContext(ContextType.Domain, Server, Container, LDAPBindingOptions, Login, Password))
             {
                 // metto in cache l'utente in modo da usarlo successivamente
                 using (var user = UserPrincipal.FindByIdentity(contextClient, Login))
@@ -898,13 +887,13 @@ namespace CymeDor
             if (Container.Contains("DC="))
                 loginContainer = Container.Substring(Container.IndexOf("DC="));
 
-            using (PrincipalContext PrincipalContext = new PrincipalContext(ContextType.Domain, Server, loginContainer, Login, Password))
+            using (PrincipalContext principalContext = new PrincipalContext(ContextType.Domain, Server, loginContainer, Login, Password))
             {
-                UserPrincipal user = UserPrincipal.FindByIdentity(PrincipalContext, Login);
+                UserPrincipal user = UserPrincipal.FindByIdentity(principalContext, Login);
                 if (null == user)
                     return false;
 
-                GroupPrincipal targetGroup = GroupPrincipal.FindByIdentity(PrincipalContext, Gruppo);
+                GroupPrincipal targetGroup = GroupPrincipal.FindByIdentity(principalContext, Gruppo);
                 if (null == targetGroup)
                     return false;
 
