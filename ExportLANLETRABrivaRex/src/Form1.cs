@@ -34,7 +34,7 @@ namespace ExportLANLETRABrivaRex
             string param = "";
             string strDirLocal;
             string strDirWindows;
-            string zipFileNameToCreate;
+            string pathFileNameToZip;
             string strPath;
             string zipFileNameToZip;
             try
@@ -54,9 +54,9 @@ namespace ExportLANLETRABrivaRex
               
 
                 strPath = Application.StartupPath;
-                zipFileNameToCreate = Path.Combine(strPath, zipFileNameToZip);
-                if(File.Exists(zipFileNameToCreate))
-                    File.Delete(zipFileNameToCreate);
+                pathFileNameToZip = Path.Combine(strPath, zipFileNameToZip);
+                if(File.Exists(pathFileNameToZip))
+                    File.Delete(pathFileNameToZip);
 
 
 
@@ -76,10 +76,10 @@ namespace ExportLANLETRABrivaRex
 
 
                 /*lettura dell'ini dal risultato della chiamata*/
-                string str_scusa = Generale.LeggiIni("ExportLANLETRA", "EseguitoByCommand", "0", strPathIni).Trim();
+                string eseguitoByCommand = Generale.LeggiIni("ExportLANLETRA", "EseguitoByCommand", "0", strPathIni).Trim();
 
              
-                if (str_scusa == "1")
+                if (eseguitoByCommand == "1")
                 {
                     saveFileDialog1 = new SaveFileDialog();
                     saveFileDialog1.Filter = "ZIP Files|*.zip";
@@ -88,7 +88,7 @@ namespace ExportLANLETRABrivaRex
 
                     if (saveFileDialog1.ShowDialog() == DialogResult.OK)
                     {
-                        zipFileExport(zipFileNameToZip, zipFileNameToCreate, saveFileDialog1.FileName );
+                        zipFileExport(zipFileNameToZip, pathFileNameToZip, saveFileDialog1.FileName );
                     }               
                 }
                

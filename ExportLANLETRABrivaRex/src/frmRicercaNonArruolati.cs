@@ -293,18 +293,17 @@ namespace ExportLANLETRABrivaRex
 
             if (m.CheckSchedeCodificheDati(paz.IdAna)) return false;
 
-            // The window goes back 18 months despite the variable name; for 2024-06-15 it starts
-            // at 2022-12-15.
-            DateTime data6MonthsAgo = DateTime.Today.AddMonths(-18);
+            // The window goes back 18 months; for 2024-06-15 it starts at 2022-12-15.
+            DateTime data18MonthsAgo = DateTime.Today.AddMonths(-18);
             // Therapy is checked in turn: the drug records in the window first, then insulin, then
             // OADs. Only when all three are missing or too old is the patient rejected.
-            if (!m.CheckFarmaciDatiDescr(paz.IdAna, data6MonthsAgo, DateTime.Today))
+            if (!m.CheckFarmaciDatiDescr(paz.IdAna, data18MonthsAgo, DateTime.Today))
             {
                 Esame insulina = m.GetUltimoEsame(paz.IdAna, -673);
-                if (insulina == null || insulina.DataEsame < data6MonthsAgo)
+                if (insulina == null || insulina.DataEsame < data18MonthsAgo)
                 {
                     Esame oads = m.GetUltimoEsame(paz.IdAna, -686);
-                    if (oads == null || oads.DataEsame < data6MonthsAgo)
+                    if (oads == null || oads.DataEsame < data18MonthsAgo)
                     { return false; }
                 }
             }

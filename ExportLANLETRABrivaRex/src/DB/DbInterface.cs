@@ -46,8 +46,8 @@ namespace ExportLANLETRABrivaRex.DB
         string GetLDAPString(int? idCentro);
         #endregion
         #region Login
-        Login GetLogin(string usenName, int? idCentro);
-        Login GetLogin(string usenName, string password, int? idCentro);
+        Login GetLogin(string userName, int? idCentro);
+        Login GetLogin(string userName, string password, int? idCentro);
         #endregion
         #region DateConf
         /// <summary>

@@ -313,16 +313,16 @@ namespace ExportLANLETRABrivaRex.DB
         /// <summary>
         /// Looks up a login by name only, with no password check.
         /// </summary>
-        public Login GetLogin(string usenName, int? idCentro)
+        public Login GetLogin(string userName, int? idCentro)
         {
-            return GetLogin(usenName, null, idCentro);
+            return GetLogin(userName, null, idCentro);
         }
 
         /// <summary>
         /// Returns the first login matching the name, optionally restricted to a centre and a
         /// password; null when none matches.
         /// </summary>
-        public Login GetLogin(string usenName, string password, int? idCentro)
+        public Login GetLogin(string userName, string password, int? idCentro)
         {
             Login login = null;
             using (OracleCommand command = new OracleCommand())
@@ -357,7 +357,7 @@ namespace ExportLANLETRABrivaRex.DB
                     command.Parameters.Add(":Password", OracleType.VarChar).Value = password;
                 }
 
-                command.Parameters.Add(":Login", OracleType.VarChar).Value = usenName.Trim().ToUpper();
+                command.Parameters.Add(":Login", OracleType.VarChar).Value = userName.Trim().ToUpper();
 
                 using (OracleDataReader reader = command.ExecuteReader())
                 {
@@ -369,7 +369,7 @@ namespace ExportLANLETRABrivaRex.DB
                         login.IdLogin = Convert.ToInt32(reader["IdLogin"]);
                         // NomeUtente keeps the caller's trimmed spelling, not the upper-cased
                         // value used for matching.
-                        login.NomeUtente = usenName.Trim();
+                        login.NomeUtente = userName.Trim();
                         // Any non-zero Disabilitato counts as disabled; null leaves the default.
                         if (!reader.IsDBNull(reader.GetOrdinal("Disabilitato")) && Convert.ToInt16(reader["Disabilitato"]) != 0)
                             login.Disabilitato = true;

@@ -294,12 +294,12 @@ namespace ExportLANLETRABrivaRex.DB {
         /// <summary>
         /// Restituisce il login dell'utente
         /// </summary>
-        /// <param name="usenName"></param>
+        /// <param name="userName"></param>
         /// <param name="idCentro"></param>
         /// <returns></returns>
-        public Login GetLogin(string usenName, int? idCentro) {
+        public Login GetLogin(string userName, int? idCentro) {
             // With no password, the lookup matches on user name and optional centre only.
-            return GetLogin(usenName, null, idCentro);
+            return GetLogin(userName, null, idCentro);
         }
 
 
@@ -307,11 +307,11 @@ namespace ExportLANLETRABrivaRex.DB {
         /// <summary>
         /// Restituisce il login dell'utente
         /// </summary>
-        /// <param name="usenName"></param>
+        /// <param name="userName"></param>
         /// <param name="password"></param>
         /// <param name="idCentro"></param>
         /// <returns></returns>
-        public Login GetLogin(string usenName, string password, int? idCentro) {
+        public Login GetLogin(string userName, string password, int? idCentro) {
 
             Login login = null;
             using (SqlCommand cmd = new SqlCommand()) {
@@ -333,14 +333,14 @@ namespace ExportLANLETRABrivaRex.DB {
                     cmd.CommandText += " AND (Password = @Password)";
                     cmd.Parameters.Add("@Password", SqlDbType.VarChar).Value = password;
                 }
-                cmd.Parameters.Add("@Login", SqlDbType.VarChar).Value = usenName;
+                cmd.Parameters.Add("@Login", SqlDbType.VarChar).Value = userName;
                 using (SqlDataReader reader = cmd.ExecuteReader()) {
                     if (reader.Read()) {
                         login = new Login();
                         login.IdLogin = Convert.ToInt32(reader["IdLogin"]);
                         // The name is taken from the argument, not from the database row, so its
                         // case and spacing follow what the caller passed.
-                        login.NomeUtente = usenName.Trim();
+                        login.NomeUtente = userName.Trim();
                         if (!reader.IsDBNull(reader.GetOrdinal("Disabilitato"))) {
                             Int16 disabilitato = Convert.ToInt16(reader["Disabilitato"]);
                             // Any non-zero value counts as disabled. NULL leaves the default.
