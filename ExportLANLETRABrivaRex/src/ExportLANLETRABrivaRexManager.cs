@@ -93,18 +93,15 @@ namespace ExportLANLETRABrivaRex
 
         internal void CheckExistProtocolloBrivaRex()
         {
-            bool esito = false;
-
             // protocollo BrivaRex esistente? no ->insert
-            esito = dbInterface.CheckExistProtocollo(141);
+            bool esito = dbInterface.CheckExistProtocollo(Impostazioni.ID_PROTOCOLLO_BRIVAREX);
             if (!esito)
-                dbInterface.InsertProtocollo(141, "RADAR");
+                dbInterface.InsertProtocollo(Impostazioni.ID_PROTOCOLLO_BRIVAREX, "RADAR");
         }
 
         internal void CheckCampoCodiceRadar()
         {
-            bool esito = false;
-            esito = dbInterface.CheckCodiceRadar();
+            bool esito = dbInterface.CheckCodiceRadar();
             if (!esito)
                 dbInterface.CampoCentroCodiceRadarCreate();
         }
@@ -205,7 +202,7 @@ namespace ExportLANLETRABrivaRex
 
         private string ScodificaPass(string psw)
         {
-            string ms_password = psw.Trim().ToString().ToUpper().ToString();
+            string ms_password = psw.Trim().ToUpper();
             int ilen = ms_password.Length;
             string cTmp = "";
             char c;
@@ -230,17 +227,17 @@ namespace ExportLANLETRABrivaRex
 
         internal DateTime? GetDataConferma(int idCentro)
         {
-            return dbInterface.GetDataConferma(idCentro, 141);
+            return dbInterface.GetDataConferma(idCentro, Impostazioni.ID_PROTOCOLLO_BRIVAREX);
         }
 
         internal int InsertDataConferma(int idCentro)
         {
-            return dbInterface.InsertDataConferma(idCentro, 141);
+            return dbInterface.InsertDataConferma(idCentro, Impostazioni.ID_PROTOCOLLO_BRIVAREX);
         }
 
         internal int UpdateDataConferma(int idCentro)
         {
-            return dbInterface.UpdateDataConferma(idCentro, 141);
+            return dbInterface.UpdateDataConferma(idCentro, Impostazioni.ID_PROTOCOLLO_BRIVAREX);
         }
 
         internal List<Paziente> GetPazienti(int idCentro)
@@ -280,25 +277,25 @@ namespace ExportLANLETRABrivaRex
 
         internal void ArruolaPaziente(Paziente paz, int idLogin)
         {
-            dbInterface.DeleteProtocolliDati(paz.IdAna, 141);
-            dbInterface.InsertProtocolliDati(paz.IdAna, idLogin, 141);
+            dbInterface.DeleteProtocolliDati(paz.IdAna, Impostazioni.ID_PROTOCOLLO_BRIVAREX);
+            dbInterface.InsertProtocolliDati(paz.IdAna, idLogin, Impostazioni.ID_PROTOCOLLO_BRIVAREX);
         }
 
         internal void ResetProtocolliDati(int idCentro)
         {
-            dbInterface.DeleteProtocolliDatiPerCentro(141, idCentro);
+            dbInterface.DeleteProtocolliDatiPerCentro(Impostazioni.ID_PROTOCOLLO_BRIVAREX, idCentro);
         }
 
         internal List<Paziente> GetPazientiArruolati(int idCentro, string cognome, string nome, string sesso)
         {
-            return dbInterface.GetPazientiArruolati(idCentro, cognome, nome, sesso, 141);
+            return dbInterface.GetPazientiArruolati(idCentro, cognome, nome, sesso, Impostazioni.ID_PROTOCOLLO_BRIVAREX);
         }
 
         internal bool DoCallExportLANLETRA(int idCentro, string codiceLANLETRA)
         {
             System.Diagnostics.Process p = null;
             string startupPath, arguments;
-            string sDir = "";
+            string strPathIni = "";
             string pathFileName, winDir, userProfileDir;
             string zipFileName;
             System.Windows.Forms.SaveFileDialog sf = null;
@@ -310,11 +307,11 @@ namespace ExportLANLETRABrivaRex
                 winDir = Generale.GetWindowsDir();
 
                 if (userProfileDir == "")
-                    sDir = winDir;
+                    strPathIni = winDir;
                 else
-                    sDir = userProfileDir;
+                    strPathIni = userProfileDir;
 
-                sDir = System.IO.Path.Combine(sDir, "ETCS.ini");
+                strPathIni = System.IO.Path.Combine(strPathIni, "ETCS.ini");
                 zipFileName = "BrivaRex.xml";
                 startupPath = System.Windows.Forms.Application.StartupPath;
                 pathFileName = System.IO.Path.Combine(startupPath, zipFileName);
@@ -322,7 +319,7 @@ namespace ExportLANLETRABrivaRex
                 if (System.IO.File.Exists(pathFileName))
                     System.IO.File.Delete(pathFileName);
 
-                Generale.ScriviIni("ExportLANLETRA", "EseguitoByCommand", "0", sDir);
+                Generale.ScriviIni("ExportLANLETRA", "EseguitoByCommand", "0", strPathIni);
 
                 arguments = idCentro.ToString();
                 p = new System.Diagnostics.Process();
@@ -334,7 +331,7 @@ namespace ExportLANLETRABrivaRex
                 p.Start();
                 p.WaitForExit();
 
-                string eseguitoByCommand = Generale.LeggiIni("ExportLANLETRA", "EseguitoByCommand", "0", sDir).Trim();
+                string eseguitoByCommand = Generale.LeggiIni("ExportLANLETRA", "EseguitoByCommand", "0", strPathIni).Trim();
                 if (eseguitoByCommand == "1")
                 {
                     // chiedo dove voglio salvare il file
@@ -382,7 +379,7 @@ namespace ExportLANLETRABrivaRex
             }
         }
 
-        internal void InsertProtocolloRadarCount(ExportLANLETRABrivaRex.Contatore contatore)
+        internal void InsertProtocolloRadarCount(Contatore contatore)
         {
             dbInterface.InsertProtocolloRadarCount(contatore);
         }
@@ -404,8 +401,7 @@ namespace ExportLANLETRABrivaRex
 
         internal string GenerateCodiceRadar(char c, int idCentro)
         {
-            string codiceRadar = DateTime.Now.ToString("yyMMddHHmmssfff") + c + idCentro.ToString();
-            return codiceRadar;
+            return DateTime.Now.ToString("yyMMddHHmmssfff") + c + idCentro.ToString();
         }
     }
 }

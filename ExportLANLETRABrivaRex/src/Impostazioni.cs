@@ -30,7 +30,7 @@ namespace ExportLANLETRABrivaRex
             string strPathIni;
 
             StreamReader DBServer = null;
-            int myIndex = 0;
+            int indiceRiga = 0;
             string strRiga;
             strLocalDir = Generale.GetUserProfileDir();
             strDirWindows = Generale.GetWindowsDir();
@@ -53,7 +53,7 @@ namespace ExportLANLETRABrivaRex
                 while (DBServer.Peek() > 0)
                 {
                     strRiga = DBServer.ReadLine();
-                    switch (myIndex)
+                    switch (indiceRiga)
                     {
                         case 1:
                             this.TipoDb = int.Parse(strRiga);
@@ -66,7 +66,7 @@ namespace ExportLANLETRABrivaRex
                             if (!string.IsNullOrEmpty(strRiga))
                             {
                                 DBPWD = Generale.DecodificaPassword(strRiga);
-                                if (this.TipoDb == 0)
+                                if (this.TipoDb == Enum.TipoDB.SQLServer)
                                     DBPWD = "ET_" + DBPWD;
                             }
                             break;
@@ -78,7 +78,7 @@ namespace ExportLANLETRABrivaRex
 
                     }
 
-                    myIndex = myIndex + 1;
+                    indiceRiga = indiceRiga + 1;
 
                 }
 
@@ -101,7 +101,7 @@ namespace ExportLANLETRABrivaRex
 
             switch (this.TipoDb)
             {
-                case 0:
+                case Enum.TipoDB.SQLServer:
                     //sql Server
 
                     if (SqlSecurity == 1)
@@ -117,7 +117,7 @@ namespace ExportLANLETRABrivaRex
                     }
 
                     break;
-                case 2:
+                case Enum.TipoDB.Oracle:
                     //oracle
 				this.ConnectionString = "Data Source=" + SERVER_DB + ";User ID=" + USER_ID_DB + ";Password=" + DBPWD + ";";
                    
