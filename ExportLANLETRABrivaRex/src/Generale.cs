@@ -23,7 +23,7 @@ namespace ExportLANLETRABrivaRex
         private static string StripTerminator(string strStringa)
         {
             string result;
-            int num;
+            int terminatore;
             try
             {
                 if (strStringa == string.Empty)
@@ -32,10 +32,10 @@ namespace ExportLANLETRABrivaRex
                     return result;
                 }
                 result = strStringa;
-                num = strStringa.IndexOf('\0');
-                if (num >= 0)
+                terminatore = strStringa.IndexOf('\0');
+                if (terminatore >= 0)
                 {
-                    result = strStringa.Substring(0, num);
+                    result = strStringa.Substring(0, terminatore);
                 }
             }
             catch
@@ -66,8 +66,7 @@ namespace ExportLANLETRABrivaRex
             int result;
             try
             {
-                int num = Generale.WritePrivateProfileString(strSezione, strChiave, strValore, strFileIni);
-                result = num;
+                result = Generale.WritePrivateProfileString(strSezione, strChiave, strValore, strFileIni);
             }
             catch
             {
@@ -87,11 +86,9 @@ namespace ExportLANLETRABrivaRex
             string result;
             try
             {
-                string strDirWindows = null;
                 System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder(255);
-                uint windowsDirectory = Generale.GetWindowsDirectory(stringBuilder, 255u);
-                strDirWindows = stringBuilder.ToString(0, (int)windowsDirectory);
-                result = strDirWindows;
+                uint lunghezza = Generale.GetWindowsDirectory(stringBuilder, 255u);
+                result = stringBuilder.ToString(0, (int)lunghezza);
             }
             catch
             {
@@ -105,27 +102,25 @@ namespace ExportLANLETRABrivaRex
             string result;
             try
             {
-                string text = new string('\0', 255);
-                int num = 0;
-                int num2 = 0;
-                int num3 = 255;
-                num2 = Generale.OpenProcessToken(Generale.GetCurrentProcess(), TOKEN_QUERY, ref num);
-                if (num2 == 0)
+                string profileDir = new string('\0', 255);
+                int token = 0;
+                int lunghezza = 255;
+                int esito = Generale.OpenProcessToken(Generale.GetCurrentProcess(), TOKEN_QUERY, ref token);
+                if (esito == 0)
                 {
                     result = string.Empty;
                 }
                 else
                 {
-                    num2 = Generale.GetUserProfileDirectory(num, text, ref num3);
-                    Generale.CloseHandle(num);
-                    if (num2 == 0)
+                    esito = Generale.GetUserProfileDirectory(token, profileDir, ref lunghezza);
+                    Generale.CloseHandle(token);
+                    if (esito == 0)
                     {
                         result = string.Empty;
                     }
                     else
                     {
-                        text = Generale.StripTerminator(text);
-                        result = text;
+                        result = Generale.StripTerminator(profileDir);
                     }
                 }
             }
@@ -157,14 +152,14 @@ namespace ExportLANLETRABrivaRex
         {
             
             
-            string oUtf8 = pwd.ToUpper().Trim();
+            string daCodificare = pwd.ToUpper().Trim();
             char chCurrent;
             string strEncoded = "";
 
             for (int i = 1; i <= pwd.Length; i++)
             {
-                chCurrent = Convert.ToChar(oUtf8.Substring(0, 1));
-                oUtf8 = oUtf8.Substring(1, oUtf8.Length - 1);
+                chCurrent = Convert.ToChar(daCodificare.Substring(0, 1));
+                daCodificare = daCodificare.Substring(1, daCodificare.Length - 1);
                 int c = Convert.ToInt32(chCurrent);
                 c = c + 5 + i;
                 if ((c < 1) || (c > 255))
@@ -180,14 +175,14 @@ namespace ExportLANLETRABrivaRex
         {
             
           
-            string t = pwd;            
+            string daDecodificare = pwd;            
             string strDecoded = string.Empty;
             char chCurrent;
 
             for (int i = 1; i <= pwd.Length; i++)
             {
-                chCurrent = Convert.ToChar(t.Substring(0, 1));
-                t = t.Substring(1, t.Length - 1);
+                chCurrent = Convert.ToChar(daDecodificare.Substring(0, 1));
+                daDecodificare = daDecodificare.Substring(1, daDecodificare.Length - 1);
                 int c = Convert.ToInt32(chCurrent);
                 c = (c - 5 - i);
                 chCurrent = Convert.ToChar(c);

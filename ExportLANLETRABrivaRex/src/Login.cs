@@ -17,7 +17,7 @@ namespace ExportLANLETRABrivaRex
             get
             {
                 if (!string.IsNullOrEmpty(this.nomeUtente))
-                    return this.nomeUtente.ToString();
+                    return this.nomeUtente;
                 else
                     return "";
             }
@@ -36,7 +36,7 @@ namespace ExportLANLETRABrivaRex
             get
             {
                 if (!string.IsNullOrEmpty(this.password))
-                    return this.password.ToString();
+                    return this.password;
                 else
                     return "";
             }
@@ -53,7 +53,7 @@ namespace ExportLANLETRABrivaRex
             get
             {
                 if (!string.IsNullOrEmpty(this.descrizioneCentro))
-                    return this.descrizioneCentro.ToString();
+                    return this.descrizioneCentro;
                 else
                     return "";
             }
